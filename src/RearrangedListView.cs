@@ -499,7 +499,7 @@ namespace Infragistics.Controls.DataSource.Implementation
             {
                 var representative = _view[i];
 
-                if (DataSource.SectionHeaderDisplayMode == Infragistics.Win.DataVisualization.DataSource.DataSourceSectionHeaderDisplayMode.SectionRowHeader)
+                if (DataSource.SectionHeaderDisplayMode == Infragistics.Win.DataVisualization.DataSource.DataSourceSectionHeaderDisplayMode.Combined)
                 {
                     InjectHeader(i, 0, representative, groupNames, sectionNames);
                     // Every injected header raises the map's first-row displacement.
@@ -551,7 +551,7 @@ namespace Infragistics.Controls.DataSource.Implementation
             int addedCount = 0;
             if (ShouldEmitSectionFooters)
             {
-                if (DataSource.SectionHeaderDisplayMode == Infragistics.Win.DataVisualization.DataSource.DataSourceSectionHeaderDisplayMode.SectionRowHeader)
+                if (DataSource.SectionHeaderDisplayMode == Infragistics.Win.DataVisualization.DataSource.DataSourceSectionHeaderDisplayMode.Combined)
                 {
                     InjectFooter(i, 0, item, groupNames, sectionNames);
                     addedCount++;
@@ -1111,7 +1111,7 @@ namespace Infragistics.Controls.DataSource.Implementation
 
             for (int z = section.SectionStartIndex; z <= section.SectionEndIndex; z++)
             {
-                if (DataSource.GetRowType(z) == Win.DataVisualization.DataSource.DataSourceRowType.Item)
+                if (DataSource.GetRowType(z) == Win.DataVisualization.DataSource.DataSourceRowType.Normal)
                     return false;
             }
 
@@ -1411,7 +1411,7 @@ namespace Infragistics.Controls.DataSource.Implementation
 
         /// <summary>
         /// Builds the expansion key from "name:value" pairs. One key covers the single header of
-        /// SectionRowHeader mode.
+        /// Combined mode.
         /// </summary>
         private string CombineSectionKeysAndValues(SectionData section)
         {
@@ -1428,7 +1428,7 @@ namespace Infragistics.Controls.DataSource.Implementation
         /// </summary>
         private string CombineSectionKeysAndValues(SectionData section, int level)
         {
-            if(DataSource.SectionHeaderDisplayMode == Infragistics.Win.DataVisualization.DataSource.DataSourceSectionHeaderDisplayMode.SectionRowHeader)
+            if(DataSource.SectionHeaderDisplayMode == Infragistics.Win.DataVisualization.DataSource.DataSourceSectionHeaderDisplayMode.Combined)
             {
                 return CombineSectionKeysAndValues(section);
             }

@@ -1147,6 +1147,27 @@ namespace Infragistics.Controls.DataSource.Implementation
             return -1;
         }
 
+        /// <summary>
+        /// Records, for each property of the actual primary key, whether the schema's type for it
+        /// is comparable; null when there is no schema.
+        /// </summary>
+        private void EnsureComparables(Infragistics.Win.DataVisualization.DataSource.IDataSourceSchema schema)
+        {
+            if (schema == null)
+            {
+                this._schemaComparables = null;
+                return;
+            }
+
+            string[] primaryKey = this.ActualPrimaryKey;
+            this._schemaComparables = new bool[primaryKey.Length];
+            for (int i = 0; i < primaryKey.Length; i++)
+            {
+                int propertyIndex = Array.IndexOf(schema.PropertyNames, primaryKey[i]);
+                this._schemaComparables[i] = propertyIndex != -1 && typeof(IComparable).IsAssignableFrom(schema.PropertyTypes[propertyIndex]);
+            }
+        }
+
         private DataSourcePropertiesComparer GetPrimaryKeyComparer()
         {
             var directions = new Infragistics.Win.DataVisualization.DataSource.ListSortDirection[this.ActualPrimaryKey.Length];

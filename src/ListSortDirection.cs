@@ -1,0 +1,10 @@
+using System;
+
+namespace Infragistics.Win.DataVisualization.DataSource
+{
+    public enum ListSortDirection
+    {
+        Ascending,
+        Descending
+    }
+}
