@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 
+using Infragistics.Controls.DataSource;
+using BaseDataSource = Infragistics.Controls.DataSource.Implementation.BaseDataSource;
+using DataSourceSpecialRow = Infragistics.Controls.DataSource.Implementation.DataSourceSpecialRow;
+using Infragistics.Win.DataVisualization.DataSource;
 
 namespace DataSource.Tests
 {
@@ -14,6 +18,20 @@ namespace DataSource.Tests
     }
 
     /// <summary>
+    /// Hears every change a data source announces, as text.
+    /// </summary>
+    public class RecordingNotifier : IDataSourceUpdateNotifier
+    {
+        public List<string> Calls = new List<string>();
+
+        public void NotifySetItem(int index, object oldItem, object newItem) { Calls.Add("set " + index); }
+        public void NotifyClearItems() { Calls.Add("clear"); }
+        public void NotifyInsertItem(int index, object newItem) { Calls.Add("insert " + index); }
+        public void NotifyRemoveItem(int index, object oldItem) { Calls.Add("remove " + index); }
+        public void RangeActualized(int startIndex, int endIndex) { Calls.Add("range " + startIndex + "-" + endIndex); }
+    }
+
+    /// <summary>
     /// The data of the issues, and data sources set up over it the way a caller sets them up.
     /// </summary>
     public static class TestData
@@ -21,6 +39,70 @@ namespace DataSource.Tests
         public static Person P(int id, string name, string region, string team, int age)
         {
             return new Person { ID = id, Name = name, Region = region, Team = team, Age = age };
+        }
+
+        public static List<Person> People()
+        {
+            return new List<Person>
+            {
+                P(1, "Ann", "East", "Red", 30), P(2, "Bob", "West", "Blue", 25), P(3, "Cid", "East", "Red", 41),
+                P(4, "Dee", "West", "Red", 35), P(5, "Eve", "North", "Blue", 28), P(6, "Fay", "East", "Blue", 22),
+            };
+        }
+
+        public static SortDescription By(string propertyName, ListSortDirection direction = ListSortDirection.Ascending)
+        {
+            return new SortDescription { PropertyName = propertyName, Direction = direction };
+        }
+
+        /// <summary>
+        /// The six people, grouped by the given properties (none: ungrouped) and sorted by Name,
+        /// with ID as primary key, refreshed.
+        /// </summary>
+        public static LocalDataSource Local(List<Person> people, bool footers, params string[] groups)
+        {
+            LocalDataSource source = new LocalDataSource();
+            source.ItemsSource = people;
+            source.PrimaryKey = new string[] { "ID" };
+            source.ShouldEmitSectionFooters = footers;
+            foreach (string group in groups)
+            {
+                source.GroupDescriptions.Add(By(group));
+            }
+            source.SortDescriptions.Add(By("Name"));
+            if (groups.Length > 1)
+            {
+                source.SectionHeaderDisplayMode = DataSourceSectionHeaderDisplayMode.Split;
+            }
+            source.FlushAutoRefresh();
+            return source;
+        }
+
+        /// <summary>
+        /// The rows of a data source as text: a header as H(value), a footer as F(value), with the
+        /// value of its level's group property, a shifted row as S(name) and a data row as its name.
+        /// </summary>
+        public static string Show(BaseDataSource source)
+        {
+            List<string> rows = new List<string>();
+            for (int i = 0; i < source.ActualCount; i++)
+            {
+                DataSourceRowType type = source.GetRowType(i);
+                if (type == DataSourceRowType.SectionHeader || type == DataSourceRowType.SectionFooter)
+                {
+                    string group = source.GroupDescriptions.All[source.GetRowLevel(i)].PropertyName;
+                    rows.Add((type == DataSourceRowType.SectionHeader ? "H(" : "F(") + source.GetItemPropertyAtIndex(i, group) + ")");
+                }
+                else if (type == DataSourceRowType.ShiftedRow)
+                {
+                    rows.Add("S(" + ((Person)((DataSourceSpecialRow)source.GetItemAtIndex(i)).TargetRow).Name + ")");
+                }
+                else
+                {
+                    rows.Add((string)source.GetItemPropertyAtIndex(i, "Name"));
+                }
+            }
+            return string.Join(" ", rows);
         }
     }
 }
