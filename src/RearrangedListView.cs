@@ -167,7 +167,7 @@ namespace Infragistics.Controls.DataSource.Implementation
             }
             else
             {
-                var s = new SectionData() { SectionIndex=0, SectionKeyNames=null, SectionKeyValues=null, SectionStartIndex = 0, SectionEndIndex = _view.Count, HeaderStates = new bool[0] };
+                var s = new SectionData() { SectionIndex=0, SectionKeyNames=null, SectionKeyValues=null, SectionStartIndex = 0, SectionEndIndex = _view.Count - 1, HeaderStates = new bool[0] };
                 _sectionMap.Sections.Add(s);
             }
 
@@ -307,9 +307,7 @@ namespace Infragistics.Controls.DataSource.Implementation
                 bool emittedShiftRow = false;
                 for (int z = pinnedStart; z < pinnedEnd; z++)
                 {
-                    // This loop assumes a single header row, unlike the other helpers, which add
-                    // HeaderStates.Length.
-                    int realIndex = (ShouldEmitSectionHeaders ? z + 1 : z);
+                    int realIndex = (ShouldEmitSectionHeaders ? z + section.HeaderStates.Length : z);
                     DataSourceSpecialRow special = _view[realIndex] as DataSourceSpecialRow;
 
 
@@ -725,7 +723,7 @@ namespace Infragistics.Controls.DataSource.Implementation
         /// </summary>
         private void InsertAndAdjustSectionData(int newIndex, object newItem)
         {
-            if (_hasSections)
+            if (_hasSections && _sectionMap.HasSections)
             {
                 SectionData containingSection = _sectionMap.GetSection(newIndex);
                 if (containingSection == null)
@@ -745,14 +743,18 @@ namespace Infragistics.Controls.DataSource.Implementation
                     }
                     else
                     {
-                        // An item that stays in this section is placed after its header and its
+                        // An item that stays in this section is placed after its headers and its
                         // pinned rows.
-                        int add = ShouldEmitSectionHeaders ? 1 : 0;
+                        int add = ShouldEmitSectionHeaders ? containingSection.HeaderStates.Length : 0;
                         newIndex += add + containingSection.PinnedCount;
                     }
                 }
                 containingSection.SectionEndIndex++;
                 _sectionMap.OffsetSucceedingSections(containingSection, 1, 0);
+            }
+            else if (!_hasSections)
+            {
+                _sectionMap.Sections[0].SectionEndIndex++;
             }
 
             _view.Insert(newIndex, newItem);
@@ -787,7 +789,7 @@ namespace Infragistics.Controls.DataSource.Implementation
                     containingSection = _sectionMap.GetLastSection();
             }
 
-            if (BelongsInSection(containingSection, newItem, _view[containingSection.SectionStartIndex]))
+            if (containingSection != null && BelongsInSection(containingSection, newItem, _view[containingSection.SectionStartIndex]))
             {                    
                 if (ShouldEmitShiftedRows)
                 {
@@ -807,7 +809,7 @@ namespace Infragistics.Controls.DataSource.Implementation
                 bool affectsExisting = false;
                 // An insert at or before the section start takes that section's index, so the new
                 // section goes before it rather than after it.
-                if (newIndex <= containingSection.SectionStartIndex)
+                if (containingSection == null || newIndex <= containingSection.SectionStartIndex)
                 {
                     //this is a special case because it's neither clearly affecting the existing section nor
                     //clearly affecting a new following section. It is basically right at the beginning
@@ -829,7 +831,7 @@ namespace Infragistics.Controls.DataSource.Implementation
                 newSection.SectionEndIndex = newIndex;
                 newSection.SectionKeyNames = sectionNames;
                 newSection.SectionKeyValues = GetSectionValues(sectionNames, newItem);
-                newSection.SectionIndex = (affectsExisting) ? containingSection.SectionIndex : containingSection.SectionIndex + 1;
+                newSection.SectionIndex = (containingSection == null) ? 0 : (affectsExisting) ? containingSection.SectionIndex : containingSection.SectionIndex + 1;
                 newSection.InitializeExpandedStates(DataSource.SectionHeaderDisplayMode, IsSectionExpandedDefault);
 
 
@@ -838,15 +840,17 @@ namespace Infragistics.Controls.DataSource.Implementation
 
 
 
+                // A section before the new one counted the new item in its end index, so that
+                // end index is decreased.
+                if (!affectsExisting)
+                    containingSection.SectionEndIndex--;
+
                 if (ShouldEmitSectionHeaders)
                 {
                     int addedCount = InjectHeaders(newSection, newIndex, groupNames, sectionNames);
                     newSection.SectionEndIndex += addedCount;
                     sectionDisplacement += addedCount;
                     lastH = _view[newIndex];
-                    // The header rows were counted in the containing section's end index, so that
-                    // end index is decreased.
-                    containingSection.SectionEndIndex--;
                 }
 
                 if (newSection.IsSectionVisible)
@@ -874,14 +878,10 @@ namespace Infragistics.Controls.DataSource.Implementation
 
                 if (ShouldEmitSectionFooters)
                 {
-                    int addedCount = InjectFooters(newIndex + (sectionDisplacement - 1), newItem, groupNames, sectionNames);//this minus 1 is an offset index for injection position - it's hacky
-                    // Only counts above one are added to the end index.
-                    if (addedCount > 1)
-                    {
-                        newSection.SectionEndIndex += addedCount;
-                    }
+                    int addedCount = InjectFooters(newIndex + sectionDisplacement + 1, newItem, groupNames, sectionNames);
+                    newSection.SectionEndIndex += addedCount;
                     sectionDisplacement += addedCount;
-                    lastF = _view[newIndex + (sectionDisplacement - 1)];
+                    lastF = _view[newIndex + sectionDisplacement];
                 }
 
 
@@ -896,7 +896,7 @@ namespace Infragistics.Controls.DataSource.Implementation
                     }
                     if (lastF != null)
                     {
-                        UpdateNotifier.NotifyInsertItem(newIndex + (sectionDisplacement - 1), lastF);
+                        UpdateNotifier.NotifyInsertItem(newIndex + sectionDisplacement, lastF);
                     }
                 }
             }
@@ -958,7 +958,7 @@ namespace Infragistics.Controls.DataSource.Implementation
             int numRowsFound = 0;
             int realIndex = 0;
             int max = _view.Count;
-            while (numRowsFound < index && realIndex < max)
+            while (realIndex < max && (numRowsFound < index || _view[realIndex] is DataSourceSpecialRow))
             {
                 object viewItem = _view[realIndex];
                 var specialRow = (viewItem as DataSourceSpecialRow);
@@ -1030,7 +1030,7 @@ namespace Infragistics.Controls.DataSource.Implementation
                     {
                         int offset = 0;
                         if (ShouldEmitSectionHeaders)
-                            offset = 1;
+                            offset = section.HeaderStates.Length;
                         object viewItem = _view[section.SectionStartIndex + z + offset];
                         DataSourceSpecialRow sr = null;
 
@@ -1068,6 +1068,7 @@ namespace Infragistics.Controls.DataSource.Implementation
                         {
                             _view.RemoveAt(section.SectionStartIndex);
                             offsetTotal++;
+                            section.SectionEndIndex--;
                             if (!section.HeaderStates[z])
                                 break;
                         }
@@ -1103,10 +1104,11 @@ namespace Infragistics.Controls.DataSource.Implementation
         /// </summary>
         private bool ContainsOnlySpecial(SectionData section)
         {
-            // A section spanning more than two indices is treated as having data without checking
-            // row types. Smaller ones are checked by row type through DataSource.
+            // A section spanning more indices than its header and footer rows is treated as having
+            // data without checking row types. Smaller ones are checked by row type through
+            // DataSource.
             int visibleIndicesCount = (section.SectionEndIndex - section.SectionStartIndex) + 1;
-            if (visibleIndicesCount > 2)
+            if (visibleIndicesCount > 2 * section.HeaderStates.Length)
                 return false;
 
             for (int z = section.SectionStartIndex; z <= section.SectionEndIndex; z++)
@@ -1158,9 +1160,8 @@ namespace Infragistics.Controls.DataSource.Implementation
 
         public void UnpinRow(object[] key)
         {
-            // List.Remove compares by reference for object arrays, so the array passed here must
-            // be the same instance that was pinned.
-            if (_pinnedKeys.Remove(key))
+            // Keys are compared by value, so an array equal to the pinned one unpins it too.
+            if (_pinnedKeys.RemoveAll(k => StructuralComparisons.StructuralEqualityComparer.Equals(k, key)) > 0)
             {
                 int sourceIndex = DataSource.IndexOfKey(key);
                 var item = DataSource.GetItemAtIndex(sourceIndex);
@@ -1380,7 +1381,7 @@ namespace Infragistics.Controls.DataSource.Implementation
                             _expansionStates[key] = state;
                         DataSource.QueueAutoRefresh();
                     }
-                    else if( state != IsSectionExpandedDefault )
+                    else if( !_expansionStates.ContainsKey(key) && state != IsSectionExpandedDefault )
                     {
                         _expansionStates.Add(key, state);
                         DataSource.QueueAutoRefresh();

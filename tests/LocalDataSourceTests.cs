@@ -98,15 +98,11 @@ namespace DataSource.Tests
             RecordingNotifier notifier = new RecordingNotifier();
             source.UpdateNotifier = notifier;
 
-            Person gus = P(7, "Gus", "West", "Blue", 50);
-            people.Add(gus);
-            source.NotifyInsertItem(6, gus);
+            Insert(source, people, P(7, "Gus", "West", "Blue", 50));
             Assert.Equal("H(East) Ann Cid Fay H(North) Eve H(West) Bob Dee Gus", Show(source));
             Assert.Equal(10, source.ActualCount);
 
-            Person eve = people[4];
-            people.RemoveAt(4);
-            source.NotifyRemoveItem(4, eve);
+            Remove(source, people, "Eve");
             Assert.Equal("H(East) Ann Cid Fay H(West) Bob Dee Gus", Show(source));
             Assert.Equal(new[] { "insert 9", "remove 5", "remove 4" }, notifier.Calls);
         }

@@ -79,6 +79,26 @@ namespace DataSource.Tests
         }
 
         /// <summary>
+        /// Appends the person to the caller's list and tells the data source, as a caller does.
+        /// </summary>
+        public static void Insert(LocalDataSource source, List<Person> people, Person person)
+        {
+            people.Add(person);
+            source.NotifyInsertItem(people.Count - 1, person);
+        }
+
+        /// <summary>
+        /// Removes the person of that name from the caller's list and tells the data source.
+        /// </summary>
+        public static void Remove(LocalDataSource source, List<Person> people, string name)
+        {
+            int index = people.FindIndex(p => p.Name == name);
+            Person person = people[index];
+            people.RemoveAt(index);
+            source.NotifyRemoveItem(index, person);
+        }
+
+        /// <summary>
         /// The rows of a data source as text: a header as H(value), a footer as F(value), with the
         /// value of its level's group property, a shifted row as S(name) and a data row as its name.
         /// </summary>
