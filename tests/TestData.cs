@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 
+using DataSource.Stubs;
 using Infragistics.Controls.DataSource;
 using BaseDataSource = Infragistics.Controls.DataSource.Implementation.BaseDataSource;
 using DataSourceSpecialRow = Infragistics.Controls.DataSource.Implementation.DataSourceSpecialRow;
@@ -15,6 +16,14 @@ namespace DataSource.Tests
         public string Region { get; set; }
         public string Team { get; set; }
         public int Age { get; set; }
+    }
+
+    public class Row
+    {
+        public int ID { get; set; }
+        public string Name { get; set; }
+        public string Region { get; set; }
+        public string Half { get; set; }
     }
 
     /// <summary>
@@ -50,6 +59,17 @@ namespace DataSource.Tests
             };
         }
 
+        public static List<Row> Rows()
+        {
+            List<Row> rows = new List<Row>();
+            string[] regions = { "East", "North", "West" };
+            for (int n = 0; n < 120; n++)
+            {
+                rows.Add(new Row { ID = n, Name = "Row " + n, Region = regions[n % 3], Half = n < 60 ? "A" : "B" });
+            }
+            return rows;
+        }
+
         public static SortDescription By(string propertyName, ListSortDirection direction = ListSortDirection.Ascending)
         {
             return new SortDescription { PropertyName = propertyName, Direction = direction };
@@ -74,6 +94,30 @@ namespace DataSource.Tests
             {
                 source.SectionHeaderDisplayMode = DataSourceSectionHeaderDisplayMode.Split;
             }
+            source.FlushAutoRefresh();
+            return source;
+        }
+
+        /// <summary>
+        /// The 120 rows through the stand-in provider, page size 50, visible range 0 to 9, grouped
+        /// by the given properties (none: ungrouped), refreshed.
+        /// </summary>
+        public static VirtualDataSource Virtual(bool footers, params string[] groups)
+        {
+            VirtualDataSource source = new VirtualDataSource();
+            source.PageSizeRequested = 50;
+            source.DataProvider = new InMemoryVirtualDataProvider(Rows(), typeof(Row), new string[] { "ID" });
+            source.ShouldEmitSectionFooters = footers;
+            foreach (string group in groups)
+            {
+                source.GroupDescriptions.Add(By(group));
+            }
+            if (groups.Length > 1)
+            {
+                source.SectionHeaderDisplayMode = DataSourceSectionHeaderDisplayMode.Split;
+            }
+            source.FirstVisibleIndexRequested = 0;
+            source.LastVisibleIndexRequested = 9;
             source.FlushAutoRefresh();
             return source;
         }
