@@ -268,8 +268,11 @@ namespace Infragistics.Controls.DataSource.Implementation
                     }
                 case VirtualDataSource.ActualDataProviderPropertyName:
                     {
-                        this.ActualDataProvider.PageSizeRequested = this.PageSizeRequested;
-                        this.ActualDataProvider.PageLoaded = this.DataProvider_PageLoaded;
+                        if (this.ActualDataProvider != null)
+                        {
+                            this.ActualDataProvider.PageSizeRequested = this.PageSizeRequested;
+                            this.ActualDataProvider.PageLoaded = this.DataProvider_PageLoaded;
+                        }
                         this.QueueAutoRefresh();
                         break;
                     }
@@ -530,10 +533,11 @@ namespace Infragistics.Controls.DataSource.Implementation
                         shift -= jumpTo;
 
                         // When a section is collapsed its footer also disappears, so the footer
-                        // shift added above is taken back.
+                        // shift added above is taken back, and the footer leaves the end index.
                         if (shouldEmitSectionFooters)
                         {
                             shift--;
+                            section.SectionEndIndex--;
                         }
 
                         j += jumpTo;
@@ -729,10 +733,12 @@ namespace Infragistics.Controls.DataSource.Implementation
                     isPinned = true;
                 }
 
-                // This also marks the section's shifted or pinned rows right after the headers as
-                // not coming from a page. For indices before the headers the difference is
-                // negative, so it is always at most PinnedCount.
-                if ((index - (sectionStartIndex + section.HeaderStates.Length - 1)) <= section.PinnedCount)
+                // This also marks the section's shifted or pinned rows right after the headers, and
+                // its footer row, as not coming from a page. For indices before the headers the
+                // difference is negative, so it is always at most PinnedCount.
+                int headerCount = ShouldEmitSectionHeaders ? section.HeaderStates.Length : 0;
+                if ((index - (sectionStartIndex + headerCount - 1)) <= section.PinnedCount
+                    || (ShouldEmitSectionFooters && index == section.SectionEndIndex))
                 {
                     isPinned = true;
                 }
@@ -947,12 +953,18 @@ namespace Infragistics.Controls.DataSource.Implementation
         }
 
         /// <summary>
-        /// This assumes every cached page is full, so a partial last page makes the result smaller
-        /// than the true number of rows still to load.
+        /// Counts the rows of every cached page, so a partial last page counts only the rows it
+        /// holds.
         /// </summary>
         public virtual int GetUnrealizedCount()
         {
-            int actualSizeWithoutUnrealized = _actualPages.Count * ActualPageSize;
+            int actualSizeWithoutUnrealized = 0;
+            var cache = this._actualPages.InnerCache;
+            for (int i = 0; i < cache.ValueList.Count; i++)
+            {
+                if (!cache.RemovedList[i])
+                    actualSizeWithoutUnrealized += cache.ValueList[i].Value.Count();
+            }
             return ActualCount - actualSizeWithoutUnrealized;
         }
 
@@ -1280,15 +1292,11 @@ namespace Infragistics.Controls.DataSource.Implementation
                 }
                 if (ShouldEmitSectionFooters && HasGroups)
                 {
-                    // Footer rows are counted back from the section end, innermost level first,
-                    // and they stop at the first collapsed level.
-                    for (int i = section.HeaderStates.Length - 1; i >= 0; i--)
+                    // A section has one footer row, at its end, shown while every level is
+                    // expanded.
+                    if (section.IsSectionVisible)
                     {
-                        if (section.HeaderStates[i] == false)
-                        {
-                            break;
-                        }
-                        rows.Add(section.SectionEndIndex - i);
+                        rows.Add(section.SectionEndIndex);
                     }
                 }
             }
@@ -1362,7 +1370,7 @@ namespace Infragistics.Controls.DataSource.Implementation
                 section = _sectionMap.GetLastSection();
             }
 
-            for (int i = 0; i < section.HeaderStates.Length; i++)
+            for (int i = 0; section != null && i < section.HeaderStates.Length; i++)
             {
                 if (rowIndex == section.SectionStartIndex + i)
                 {
@@ -1385,7 +1393,7 @@ namespace Infragistics.Controls.DataSource.Implementation
                 section = _sectionMap.GetLastSection();
             }
 
-            for (int i = 0; i < section.HeaderStates.Length; i++)
+            for (int i = 0; section != null && i < section.HeaderStates.Length; i++)
             {
                 if (rowIndex == section.SectionStartIndex + i)
                 {
@@ -1402,7 +1410,7 @@ namespace Infragistics.Controls.DataSource.Implementation
                             _expansionStates[expansionKey] = state;
                         stateChanged = true;
                     }
-                    else if (state != IsSectionExpandedDefault)
+                    else if (!_expansionStates.ContainsKey(expansionKey) && state != IsSectionExpandedDefault)
                     {
                         _expansionStates.Add(expansionKey, state);
                         stateChanged = true;

@@ -40,7 +40,7 @@ namespace DataSource.Tests
             source.LastVisibleIndexRequested = 119;
             Assert.True(source.IsPlaceholderItem(5));
             Assert.Null(source.GetItemAtIndex(5));
-            Assert.Equal(70, source.GetUnrealizedCount());
+            Assert.Equal(100, source.GetUnrealizedCount());
         }
 
         [Fact]
