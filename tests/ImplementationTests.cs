@@ -34,16 +34,6 @@ namespace DataSource.Tests
             }
         }
 
-        private class LaterContext : IDataSourceExecutionContext
-        {
-            public List<DataSourceExecutionContextExecuteCallback> Queued = new List<DataSourceExecutionContextExecuteCallback>();
-
-            public void Execute(DataSourceExecutionContextExecuteCallback callback)
-            {
-                Queued.Add(callback);
-            }
-        }
-
         private static SectionData Section(int index, int start, int end, int rows, bool visible)
         {
             return new SectionData { SectionIndex = index, SectionStartIndex = start, SectionEndIndex = end, RowCount = rows, HeaderStates = new bool[] { visible } };
@@ -151,14 +141,13 @@ namespace DataSource.Tests
             Assert.DoesNotContain("add 3 Normal", sink.Calls);
 
             // With an execution context, one update waits there at a time.
-            LaterContext context = new LaterContext();
+            QueuedContext context = new QueuedContext();
             engine.ExecutionContext = context;
             sink.Calls.Clear();
             engine.FirstVisibleIndexRequested = 0;
             engine.LastVisibleIndexRequested = 9;
             Assert.Empty(sink.Calls);
-            Assert.Single(context.Queued);
-            context.Queued[0]();
+            Assert.Equal(1, context.RunAll());
             Assert.Contains("add 0 High", sink.Calls);
         }
     }

@@ -41,6 +41,35 @@ namespace DataSource.Tests
     }
 
     /// <summary>
+    /// Runs callbacks later, when the test says, as a caller's thread would.
+    /// </summary>
+    public class QueuedContext : IDataSourceExecutionContext
+    {
+        private List<DataSourceExecutionContextExecuteCallback> _queued = new List<DataSourceExecutionContextExecuteCallback>();
+
+        public void Execute(DataSourceExecutionContextExecuteCallback callback)
+        {
+            _queued.Add(callback);
+        }
+
+        /// <summary>
+        /// Runs the queued callbacks, and those they queue, and returns how many ran.
+        /// </summary>
+        public int RunAll()
+        {
+            int count = 0;
+            while (_queued.Count > 0)
+            {
+                DataSourceExecutionContextExecuteCallback next = _queued[0];
+                _queued.RemoveAt(0);
+                next();
+                count++;
+            }
+            return count;
+        }
+    }
+
+    /// <summary>
     /// The data of the issues, and data sources set up over it the way a caller sets them up.
     /// </summary>
     public static class TestData

@@ -32,6 +32,21 @@ namespace DataSource.Tests
         }
 
         [Fact]
+        public void RunsRefreshesAndPagesThroughTheExecutionContext()
+        {
+            QueuedContext context = new QueuedContext();
+            VirtualDataSource source = new VirtualDataSource();
+            source.ExecutionContext = context;
+            source.DataProvider = new InMemoryVirtualDataProvider(Rows(), typeof(Row), new string[] { "ID" });
+            source.GroupDescriptions.Add(By("Region"));
+            Assert.Equal(0, source.ActualCount);
+
+            context.RunAll();
+            Assert.Equal(123, source.ActualCount);
+            Assert.Equal("Row 0", source.GetItemPropertyAtIndex(1, "Name"));
+        }
+
+        [Fact]
         public void KeepsAtMostMaxCachedPages()
         {
             VirtualDataSource source = Virtual(false);
