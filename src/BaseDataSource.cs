@@ -593,18 +593,29 @@ namespace Infragistics.Controls.DataSource.Implementation
         }
 
         /// <summary>
-        /// Whether the item at the row has a pinned key.
+        /// Compares items with keys of the actual primary key; null when there is none.
         /// </summary>
-        public virtual bool IsRowPinned(int row)
+        internal DataSourcePropertiesComparer CreatePrimaryKeyComparer()
         {
             string[] primaryKey = this.ActualPrimaryKey;
             if (primaryKey == null)
             {
+                return null;
+            }
+            return new DataSourcePropertiesComparer(primaryKey, new ListSortDirection[primaryKey.Length], null, this);
+        }
+
+        /// <summary>
+        /// Whether the item at the row has a pinned key.
+        /// </summary>
+        public virtual bool IsRowPinned(int row)
+        {
+            DataSourcePropertiesComparer comparer = this.CreatePrimaryKeyComparer();
+            if (comparer == null)
+            {
                 return false;
             }
 
-            ListSortDirection[] directions = new ListSortDirection[primaryKey.Length];
-            DataSourcePropertiesComparer comparer = new DataSourcePropertiesComparer(primaryKey, directions, null, this);
             object item = this.GetItemAtIndex(row);
             for (int i = 0; i < _pinnedKeys.Count; i++)
             {

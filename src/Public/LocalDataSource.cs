@@ -122,16 +122,6 @@ namespace Infragistics.Controls.DataSource
             return new DataSourcePropertiesComparer(propertyNames, directions, null, this);
         }
 
-        private DataSourcePropertiesComparer CreatePrimaryKeyComparer()
-        {
-            string[] primaryKey = this.ActualPrimaryKey;
-            if (primaryKey == null)
-            {
-                return null;
-            }
-            return new DataSourcePropertiesComparer(primaryKey, new ListSortDirection[primaryKey.Length], null, this);
-        }
-
         /// <summary>
         /// The row at the view index; null outside the view.
         /// </summary>
