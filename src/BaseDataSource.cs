@@ -466,14 +466,18 @@ namespace Infragistics.Controls.DataSource.Implementation
         public abstract object GetItemPropertyAtIndex(int index, string valueName);
 
         /// <summary>
-        /// A special row answers with its own value; any other item with its public property of
-        /// that name, or null.
+        /// A special row that stands for a data row answers with that row's value, any other special
+        /// row with its own value; any other item with its public property of that name, or null.
         /// </summary>
         public object GetItemProperty(object item, string propertyName)
         {
             if (item == null)
             {
                 return null;
+            }
+            if (item is DataSourceSpecialRow && ((DataSourceSpecialRow)item).TargetRow != null)
+            {
+                return this.GetItemProperty(((DataSourceSpecialRow)item).TargetRow, propertyName);
             }
             if (item is DataSourceSpecialRow)
             {

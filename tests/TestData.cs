@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using DataSource.Stubs;
 using Infragistics.Controls.DataSource;
 using BaseDataSource = Infragistics.Controls.DataSource.Implementation.BaseDataSource;
-using DataSourceSpecialRow = Infragistics.Controls.DataSource.Implementation.DataSourceSpecialRow;
 using Infragistics.Win.DataVisualization.DataSource;
 
 namespace DataSource.Tests
@@ -188,7 +187,7 @@ namespace DataSource.Tests
                 }
                 else if (type == DataSourceRowType.ShiftedRow)
                 {
-                    rows.Add("S(" + ((Person)((DataSourceSpecialRow)source.GetItemAtIndex(i)).TargetRow).Name + ")");
+                    rows.Add("S(" + source.GetItemPropertyAtIndex(i, "Name") + ")");
                 }
                 else
                 {
