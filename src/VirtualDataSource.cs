@@ -632,7 +632,8 @@ namespace Infragistics.Controls.DataSource.Implementation
 
             int pageIndex = pageOffset[0];
 
-            if (this._actualPages.ContainsKey(pageIndex) == false)
+            // A header, footer or shifted row is built without its page, so it is never a placeholder.
+            if (this._actualPages.ContainsKey(pageIndex) == false && pageOffset[1] != -1)
             {
                 return true;
             }

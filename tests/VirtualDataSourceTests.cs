@@ -69,6 +69,8 @@ namespace DataSource.Tests
             Assert.Equal("North", source.GetItemPropertyAtIndex(41, "Region"));
             Assert.Equal(DataSourceRowType.SectionHeader, source.GetRowType(41));
             Assert.Equal("Row 1", source.GetItemPropertyAtIndex(42, "Name"));
+            Assert.False(source.IsPlaceholderItem(0));
+            Assert.True(source.IsPlaceholderItem(120));
 
             Assert.Equal(126, Virtual(true, "Region").ActualCount);
 
