@@ -91,6 +91,23 @@ namespace DataSource.Tests
         }
 
         [Fact]
+        public void KeepsPinsAndChangesMadeBeforeTheFirstRefresh()
+        {
+            List<Person> people = People();
+            LocalDataSource source = new LocalDataSource();
+            source.ItemsSource = people;
+            source.PrimaryKey = new string[] { "ID" };
+            source.SortDescriptions.Add(By("Name"));
+            source.PinRow(new object[] { 1 });
+            Insert(source, people, P(7, "Gus", "West", "Blue", 50));
+            Remove(source, people, "Eve");
+            Assert.Equal(0, source.ActualCount);
+
+            source.FlushAutoRefresh();
+            Assert.Equal("S(Ann) Ann Bob Cid Dee Fay Gus", Show(source));
+        }
+
+        [Fact]
         public void FollowsTheCallersChanges()
         {
             List<Person> people = People();

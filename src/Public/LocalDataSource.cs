@@ -206,7 +206,10 @@ namespace Infragistics.Controls.DataSource
         public override void PinRow(object[] key)
         {
             base.PinRow(key);
-            _view.PinRow(key);
+            if (_view.View != null)
+            {
+                _view.PinRow(key);
+            }
         }
 
         public override void UnpinRow(object[] key)
@@ -228,7 +231,10 @@ namespace Infragistics.Controls.DataSource
         protected internal override void OnSetItemOverride(int index, object oldItem, object newItem)
         {
             base.OnSetItemOverride(index, oldItem, newItem);
-            _view.NotifySetItem(index, oldItem, newItem);
+            if (_view.View != null)
+            {
+                _view.NotifySetItem(index, oldItem, newItem);
+            }
         }
 
         protected internal override void OnClearItemsOverride()
@@ -240,13 +246,19 @@ namespace Infragistics.Controls.DataSource
         protected internal override void OnInsertItemOverride(int index, object newItem)
         {
             base.OnInsertItemOverride(index, newItem);
-            _view.NotifyInsertItem(index, newItem);
+            if (_view.View != null)
+            {
+                _view.NotifyInsertItem(index, newItem);
+            }
         }
 
         protected internal override void OnRemoveItemOverride(int index, object oldItem)
         {
             base.OnRemoveItemOverride(index, oldItem);
-            _view.NotifyRemoveItem(index, oldItem);
+            if (_view.View != null)
+            {
+                _view.NotifyRemoveItem(index, oldItem);
+            }
         }
     }
 }
