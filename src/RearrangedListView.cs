@@ -1127,12 +1127,36 @@ namespace Infragistics.Controls.DataSource.Implementation
 
             // A negative BinarySearch result is the complement of the insertion point. An exact
             // match inserts beside an equal item.
-            int viewIndex = _view.BinarySearch(newItem, _sortComparer);
+            int viewIndex = _view.BinarySearch(newItem, Comparer<object>.Create(this.CompareInView));
             if (viewIndex < 0)
             {
                 viewIndex = ~viewIndex;
             }
             OnInsertItem(viewIndex, newItem);
+        }
+
+        /// <summary>
+        /// The order the binary searches read the view in. Special rows carry the values of one
+        /// row of their section, so they are placed by the section's group values instead: header
+        /// and shifted rows before the section's data rows, footers after them.
+        /// </summary>
+        private int CompareInView(object x, object y)
+        {
+            if (!(x is DataSourceSpecialRow) && !(y is DataSourceSpecialRow))
+                return _sortComparer.Compare(x, y);
+
+            int result = GroupComparer.Compare(x, y);
+            if (result == 0)
+                result = GetRankInSection(x).CompareTo(GetRankInSection(y));
+            return result;
+        }
+
+        private int GetRankInSection(object row)
+        {
+            DataSourceSpecialRow special = row as DataSourceSpecialRow;
+            if (special == null)
+                return 0;
+            return special.RowType == Win.DataVisualization.DataSource.DataSourceRowType.SectionFooter ? 1 : -1;
         }
 
         /// <summary>
@@ -1229,7 +1253,7 @@ namespace Infragistics.Controls.DataSource.Implementation
             // BinarySearch only finds an item that compares equal under the sort comparer. The
             // search then spreads outward from that hit to find the exact item by Equals among the
             // ties.
-            int removeIndex = _view.BinarySearch(oldItem, _sortComparer);
+            int removeIndex = _view.BinarySearch(oldItem, Comparer<object>.Create(this.CompareInView));
             if (removeIndex >= 0)
             {
                 int viewCount = _view.Count;

@@ -88,6 +88,17 @@ namespace DataSource.Tests
         }
 
         [Fact]
+        public void InsertsInSortOrderBetweenAHeaderAndAFooter()
+        {
+            List<Person> people = People();
+            LocalDataSource source = Local(people, true, "Region");
+            Insert(source, people, P(7, "Gus", "East", "Red", 50));
+            Insert(source, people, P(8, "Abe", "East", "Red", 50));
+            Insert(source, people, P(9, "Ada", "East", "Red", 50));
+            Assert.StartsWith("H(East) Abe Ada Ann Cid Fay Gus F(East) H(North)", Show(source));
+        }
+
+        [Fact]
         public void CollapsingACollapsedHeaderChangesNothing()
         {
             LocalDataSource source = Local(People(), false, "Region");
