@@ -791,7 +791,17 @@ namespace Infragistics.Controls.DataSource.Implementation
 
             if (containingSection != null && BelongsInSection(containingSection, newItem, _view[containingSection.SectionStartIndex]))
             {                    
-                if (ShouldEmitShiftedRows)
+                if (!containingSection.IsSectionVisible)
+                {
+                    // As in a collapsed new section, the data row itself is not shown.
+                    int shownIndex = _view.IndexOf(newItem, containingSection.SectionStartIndex);
+                    _view.RemoveAt(shownIndex);
+                    containingSection.SectionEndIndex--;
+                    _sectionMap.OffsetSucceedingSections(containingSection, -1, 0);
+                    if (UpdateNotifier != null)
+                        UpdateNotifier.NotifyRemoveItem(shownIndex, newItem);
+                }
+                else if (ShouldEmitShiftedRows)
                 {
                     int injectedIndex = InjectSortedShiftedRow(containingSection, newItem);
                     if (injectedIndex != -1 && UpdateNotifier!=null)

@@ -99,13 +99,15 @@ namespace DataSource.Tests
         }
 
         [Fact]
-        public void CollapsingACollapsedHeaderChangesNothing()
+        public void CollapsingTwiceOrInsertingKeepsASectionCollapsed()
         {
-            LocalDataSource source = Local(People(), false, "Region");
+            List<Person> people = People();
+            LocalDataSource source = Local(people, false, "Region");
             source.SetIsRowExpandedAtIndex(0, false);
             source.FlushAutoRefresh();
             source.SetIsRowExpandedAtIndex(0, false);
             source.FlushAutoRefresh();
+            Insert(source, people, P(7, "Gus", "East", "Red", 50));
             Assert.Equal("H(East) H(North) Eve H(West) Bob Dee", Show(source));
         }
 
