@@ -1300,7 +1300,8 @@ namespace Infragistics.Controls.DataSource.Implementation
                 if (removeItem == null && oldItem == null)
                 {
                     _view.RemoveAt(removeIndex);
-                    _updateNotifier.NotifyRemoveItem(removeIndex, oldItem);
+                    if (UpdateNotifier != null)
+                        UpdateNotifier.NotifyRemoveItem(removeIndex, oldItem);
                     UpdateSectionsOnRemoval(removeIndex, oldItem);
 
                     return;
@@ -1313,7 +1314,8 @@ namespace Infragistics.Controls.DataSource.Implementation
                 if (removeItem.Equals(oldItem))
                 {
                     _view.RemoveAt(removeIndex);
-                    _updateNotifier.NotifyRemoveItem(removeIndex, oldItem);
+                    if (UpdateNotifier != null)
+                        UpdateNotifier.NotifyRemoveItem(removeIndex, oldItem);
                     UpdateSectionsOnRemoval(removeIndex, oldItem);
 
                     return;
@@ -1339,7 +1341,8 @@ namespace Infragistics.Controls.DataSource.Implementation
                         if (item.Equals(oldItem))
                         {
                             _view.RemoveAt(z);
-                            _updateNotifier.NotifyRemoveItem(z, oldItem);
+                            if (UpdateNotifier != null)
+                                UpdateNotifier.NotifyRemoveItem(z, oldItem);
                             UpdateSectionsOnRemoval(z, oldItem);
 
                             return;

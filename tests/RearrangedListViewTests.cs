@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 
 using Infragistics.Controls.DataSource;
+using Infragistics.Controls.DataSource.Implementation;
+using Infragistics.Win.DataVisualization.DataSource;
 using Xunit;
 
 using static DataSource.Tests.TestData;
@@ -109,6 +111,21 @@ namespace DataSource.Tests
             source.FlushAutoRefresh();
             Insert(source, people, P(7, "Gus", "East", "Red", 50));
             Assert.Equal("H(East) H(North) Eve H(West) Bob Dee", Show(source));
+        }
+
+        [Fact]
+        public void RemovesFromASortedViewWithoutANotifier()
+        {
+            List<Person> people = People();
+            LocalDataSource source = Local(people, false);
+            RearrangedListView view = new RearrangedListView(new LocalDataSourceList { List = people });
+            view.DataSource = source;
+            view.GroupDescriptions = source.GroupDescriptions;
+            view.SortDescriptions = source.SortDescriptions;
+            view.SortComparer = new DataSourcePropertiesComparer(new[] { "Name" }, new[] { ListSortDirection.Ascending }, null, source);
+            view.Refresh();
+            view.NotifyRemoveItem(0, people[0]);
+            Assert.Equal(5, view.View.Count);
         }
 
         [Fact]
