@@ -307,8 +307,8 @@ namespace Infragistics.Controls.DataSource.Implementation
                 bool emittedShiftRow = false;
                 for (int z = pinnedStart; z < pinnedEnd; z++)
                 {
-                    int realIndex = (ShouldEmitSectionHeaders ? z + section.HeaderStates.Length : z);
-                    DataSourceSpecialRow special = _view[realIndex] as DataSourceSpecialRow;
+                    int viewIndex = (ShouldEmitSectionHeaders ? z + section.HeaderStates.Length : z);
+                    DataSourceSpecialRow special = _view[viewIndex] as DataSourceSpecialRow;
 
 
                     if (_sortComparer != null)
@@ -830,8 +830,8 @@ namespace Infragistics.Controls.DataSource.Implementation
 
                 int sectionDisplacement = 0;
 
-                object lastH = null;
-                object lastF = null;
+                object insertedHeader = null;
+                object insertedFooter = null;
 
                 string[] groupNames = GetGroupNames();
                 string[] sectionNames = GetSectionNames();
@@ -860,7 +860,7 @@ namespace Infragistics.Controls.DataSource.Implementation
                     int addedCount = InjectHeaders(newSection, newIndex, groupNames, sectionNames);
                     newSection.SectionEndIndex += addedCount;
                     sectionDisplacement += addedCount;
-                    lastH = _view[newIndex];
+                    insertedHeader = _view[newIndex];
                 }
 
                 if (newSection.IsSectionVisible)
@@ -891,7 +891,7 @@ namespace Infragistics.Controls.DataSource.Implementation
                     int addedCount = InjectFooters(newIndex + sectionDisplacement + 1, newItem, groupNames, sectionNames);
                     newSection.SectionEndIndex += addedCount;
                     sectionDisplacement += addedCount;
-                    lastF = _view[newIndex + sectionDisplacement];
+                    insertedFooter = _view[newIndex + sectionDisplacement];
                 }
 
 
@@ -900,13 +900,13 @@ namespace Infragistics.Controls.DataSource.Implementation
 
                 if (UpdateNotifier != null)
                 {
-                    if (lastH != null)
+                    if (insertedHeader != null)
                     {
-                        UpdateNotifier.NotifyInsertItem(newIndex, lastH);
+                        UpdateNotifier.NotifyInsertItem(newIndex, insertedHeader);
                     }
-                    if (lastF != null)
+                    if (insertedFooter != null)
                     {
-                        UpdateNotifier.NotifyInsertItem(newIndex + sectionDisplacement, lastF);
+                        UpdateNotifier.NotifyInsertItem(newIndex + sectionDisplacement, insertedFooter);
                     }
                 }
             }
@@ -966,23 +966,23 @@ namespace Infragistics.Controls.DataSource.Implementation
             }
 
             int numRowsFound = 0;
-            int realIndex = 0;
+            int viewIndex = 0;
             int max = _view.Count;
-            while (realIndex < max && (numRowsFound < index || _view[realIndex] is DataSourceSpecialRow))
+            while (viewIndex < max && (numRowsFound < index || _view[viewIndex] is DataSourceSpecialRow))
             {
-                object viewItem = _view[realIndex];
+                object viewItem = _view[viewIndex];
                 var specialRow = (viewItem as DataSourceSpecialRow);
                 if (specialRow != null)
                 {
-                    realIndex++;
+                    viewIndex++;
                     continue;
                 }
 
                 
                 object sourceItem = _source.GetItemAtIndex(numRowsFound);
-                if (ItemsAreEqual(sourceItem, _view[realIndex]))
+                if (ItemsAreEqual(sourceItem, _view[viewIndex]))
                 {
-                    realIndex++;
+                    viewIndex++;
                     numRowsFound++;
                 }
                 else
@@ -991,16 +991,16 @@ namespace Infragistics.Controls.DataSource.Implementation
                 }
             }
 
-            return realIndex;
+            return viewIndex;
         }
 
         private void RemoveOldFromUnsorted(int index, object oldItem)
         {
-            int revIndex = FindUnsortedViewIndexForSourceIndex(index);
+            int viewIndex = FindUnsortedViewIndexForSourceIndex(index);
 
-            if (revIndex < _view.Count && ItemsAreEqual(oldItem, _view[revIndex]))
+            if (viewIndex < _view.Count && ItemsAreEqual(oldItem, _view[viewIndex]))
             {
-                OnRemoveItem(revIndex, oldItem);
+                OnRemoveItem(viewIndex, oldItem);
             }
         }
 
@@ -1042,13 +1042,13 @@ namespace Infragistics.Controls.DataSource.Implementation
                         if (ShouldEmitSectionHeaders)
                             offset = section.HeaderStates.Length;
                         object viewItem = _view[section.SectionStartIndex + z + offset];
-                        DataSourceSpecialRow sr = null;
+                        DataSourceSpecialRow shiftedRow = null;
 
                         if (viewItem is DataSourceSpecialRow)
-                            sr = (DataSourceSpecialRow)viewItem;
+                            shiftedRow = (DataSourceSpecialRow)viewItem;
 
                         // TargetRow is compared by reference.
-                        if (sr != null && sr.TargetRow == oldItem)
+                        if (shiftedRow != null && shiftedRow.TargetRow == oldItem)
                         {
                             _view.RemoveAt(section.SectionStartIndex + z + offset);
                             section.SectionEndIndex--;
@@ -1057,7 +1057,7 @@ namespace Infragistics.Controls.DataSource.Implementation
                             section.FirstRowDisplacement--;
                             _sectionMap.OffsetSucceedingSections(section, -1, -1);
                             if (UpdateNotifier != null)
-                                UpdateNotifier.NotifyRemoveItem(section.SectionStartIndex + z + offset, sr);
+                                UpdateNotifier.NotifyRemoveItem(section.SectionStartIndex + z + offset, shiftedRow);
                         }
                     }
                 }
@@ -1069,11 +1069,11 @@ namespace Infragistics.Controls.DataSource.Implementation
                 {
                     //remove to nuke this section
                     int offsetTotal = 0;
-                    object firstC = null;
-                    object lastC = null;
+                    object removedHeader = null;
+                    object removedFooter = null;
                     if (ShouldEmitSectionHeaders)
                     {
-                        firstC = _view[section.SectionStartIndex];
+                        removedHeader = _view[section.SectionStartIndex];
                         for (int z = 0; z < section.HeaderStates.Length; z++)
                         {
                             _view.RemoveAt(section.SectionStartIndex);
@@ -1085,7 +1085,7 @@ namespace Infragistics.Controls.DataSource.Implementation
                     }
                     if (ShouldEmitSectionFooters)
                     {
-                        lastC = _view[section.SectionEndIndex];
+                        removedFooter = _view[section.SectionEndIndex];
                         for (int z = 0; z < section.HeaderStates.Length; z++)
                         {
                             if (!section.HeaderStates[z])
@@ -1100,10 +1100,10 @@ namespace Infragistics.Controls.DataSource.Implementation
                     _sectionMap.OffsetSucceedingFromRemovedSection(section, -offsetTotal, -offsetTotal);
                     if (UpdateNotifier != null)
                     {
-                        if (firstC != null)
-                            UpdateNotifier.NotifyRemoveItem(section.SectionStartIndex, firstC);
-                        if (lastC != null)
-                            UpdateNotifier.NotifyRemoveItem(section.SectionEndIndex, lastC);
+                        if (removedHeader != null)
+                            UpdateNotifier.NotifyRemoveItem(section.SectionStartIndex, removedHeader);
+                        if (removedFooter != null)
+                            UpdateNotifier.NotifyRemoveItem(section.SectionEndIndex, removedFooter);
                     }
                 }
             }

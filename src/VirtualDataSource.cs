@@ -728,10 +728,10 @@ namespace Infragistics.Controls.DataSource.Implementation
                     section = _sectionMap.GetLastSection();
                 }
                 int sectionStartIndex = section.SectionStartIndex;
-                bool isPinned = false;
+                bool isSpecialRow = false;
                 if (index >= sectionStartIndex && index < sectionStartIndex + section.HeaderStates.Length && ShouldEmitSectionHeaders)
                 {
-                    isPinned = true;
+                    isSpecialRow = true;
                 }
 
                 // This also marks the section's shifted or pinned rows right after the headers, and
@@ -741,7 +741,7 @@ namespace Infragistics.Controls.DataSource.Implementation
                 if ((index - (sectionStartIndex + headerCount - 1)) <= section.PinnedCount
                     || (ShouldEmitSectionFooters && index == section.SectionEndIndex))
                 {
-                    isPinned = true;
+                    isSpecialRow = true;
                 }
 
                 int realIndex = (index - section.FirstRowDisplacement);
@@ -750,7 +750,7 @@ namespace Infragistics.Controls.DataSource.Implementation
                 int pageIndex = (int)Math.Floor(realIndex / (double)this.ActualPageSize);
                 int indexInPage = realIndex % this.ActualPageSize;
 
-                if (isPinned)
+                if (isSpecialRow)
                 {
                     indexInPage = -1;
                 }
@@ -1285,10 +1285,10 @@ namespace Infragistics.Controls.DataSource.Implementation
                 }
                 if (ShouldEmitShiftedRows)
                 {
-                    int headerPinnedRowCount = section.HeaderStates.Length;
+                    int headerCount = section.HeaderStates.Length;
                     for (int i = 0; i < section.PinnedCount; i++)
                     {
-                        rows.Add(section.SectionStartIndex + i + headerPinnedRowCount);
+                        rows.Add(section.SectionStartIndex + i + headerCount);
                     }
                 }
                 if (ShouldEmitSectionFooters && HasGroups)
