@@ -307,7 +307,7 @@ namespace Infragistics.Controls.DataSource.Implementation
                 bool emittedShiftRow = false;
                 for (int z = pinnedStart; z < pinnedEnd; z++)
                 {
-                    int viewIndex = (ShouldEmitSectionHeaders ? z + section.HeaderStates.Length : z);
+                    int viewIndex = ShouldEmitSectionHeaders ? z + section.HeaderStates.Length : z;
                     DataSourceSpecialRow special = _view[viewIndex] as DataSourceSpecialRow;
 
 
@@ -316,7 +316,7 @@ namespace Infragistics.Controls.DataSource.Implementation
                         //sorted insertion
                         int vsShiftedRow = _sortComparer.Compare(targetRow, special.TargetRow);
                         // Ties go before the existing shifted row.
-                        if (vsShiftedRow == 0 || vsShiftedRow < 0)
+                        if (vsShiftedRow <= 0)
                         {
                             insertLocation = InjectShiftedRowAtLocation(section, z, targetRow);
                             emittedShiftRow = true;
@@ -601,11 +601,9 @@ namespace Infragistics.Controls.DataSource.Implementation
         private string[] GetSectionNames()
         {
             string[] sectionNames = new string[GroupDescriptions.All.Count];
-            int g = 0;
             for (int z = 0; z < GroupDescriptions.All.Count; z++)
             {
-                sectionNames[g] = GroupDescriptions.All[z].PropertyName;
-                g++;
+                sectionNames[z] = GroupDescriptions.All[z].PropertyName;
             }
 
             return sectionNames;
@@ -671,7 +669,7 @@ namespace Infragistics.Controls.DataSource.Implementation
             }
             header.RowType = Win.DataVisualization.DataSource.DataSourceRowType.SectionHeader;
 
-            _view.Insert(i, (header));
+            _view.Insert(i, header);
         }
 
         private void OnClearItems()
@@ -971,7 +969,7 @@ namespace Infragistics.Controls.DataSource.Implementation
             while (viewIndex < max && (numRowsFound < index || _view[viewIndex] is DataSourceSpecialRow))
             {
                 object viewItem = _view[viewIndex];
-                var specialRow = (viewItem as DataSourceSpecialRow);
+                var specialRow = viewItem as DataSourceSpecialRow;
                 if (specialRow != null)
                 {
                     viewIndex++;
@@ -1042,10 +1040,7 @@ namespace Infragistics.Controls.DataSource.Implementation
                         if (ShouldEmitSectionHeaders)
                             offset = section.HeaderStates.Length;
                         object viewItem = _view[section.SectionStartIndex + z + offset];
-                        DataSourceSpecialRow shiftedRow = null;
-
-                        if (viewItem is DataSourceSpecialRow)
-                            shiftedRow = (DataSourceSpecialRow)viewItem;
+                        DataSourceSpecialRow shiftedRow = viewItem as DataSourceSpecialRow;
 
                         // TargetRow is compared by reference.
                         if (shiftedRow != null && shiftedRow.TargetRow == oldItem)
@@ -1177,7 +1172,6 @@ namespace Infragistics.Controls.DataSource.Implementation
         {
             _pinnedKeys.Add(key);
             int sourceIndex = DataSource.IndexOfKey(key);
-            var item = DataSource.GetItemAtIndex(sourceIndex);
             if (sourceIndex == -1)
             {
                 //the pinned row is not found
@@ -1198,7 +1192,6 @@ namespace Infragistics.Controls.DataSource.Implementation
             if (_pinnedKeys.RemoveAll(k => StructuralComparisons.StructuralEqualityComparer.Equals(k, key)) > 0)
             {
                 int sourceIndex = DataSource.IndexOfKey(key);
-                var item = DataSource.GetItemAtIndex(sourceIndex);
                 if (sourceIndex == -1)
                 {
                     //the pinned row is not found

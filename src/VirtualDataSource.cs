@@ -68,7 +68,7 @@ namespace Infragistics.Controls.DataSource.Implementation
             {
                 Infragistics.Win.DataVisualization.DataSource.IDataSourceVirtualDataProvider oldValue = _dataProvider;
                 this._dataProvider = value;
-                if ((object)oldValue != _dataProvider)
+                if (oldValue != _dataProvider)
                 {
                     this.OnPropertyUpdated(VirtualDataSource.DataProviderPropertyName, oldValue, _dataProvider);
                 }
@@ -93,7 +93,7 @@ namespace Infragistics.Controls.DataSource.Implementation
             {
                 Infragistics.Win.DataVisualization.DataSource.IDataSourceVirtualDataProvider oldValue = _actualDataProvider;
                 this._actualDataProvider = value;
-                if ((object)oldValue != _actualDataProvider)
+                if (oldValue != _actualDataProvider)
                 {
                     this.OnPropertyUpdated(VirtualDataSource.ActualDataProviderPropertyName, oldValue, _actualDataProvider);
                 }
@@ -566,7 +566,7 @@ namespace Infragistics.Controls.DataSource.Implementation
             {
                 // The page's real range is converted to view indices so the view refreshes the
                 // rows it actually shows.
-                int start = (page.PageIndex() * this.ActualPageSize);
+                int start = page.PageIndex() * this.ActualPageSize;
                 if (ActualDataProvider != null && start > ActualDataProvider.ActualCount)
                     return;
                 int displacedStartIndex = this.GetDisplacedIndex(start);
@@ -744,7 +744,7 @@ namespace Infragistics.Controls.DataSource.Implementation
                     isSpecialRow = true;
                 }
 
-                int realIndex = (index - section.FirstRowDisplacement);
+                int realIndex = index - section.FirstRowDisplacement;
 
                 // Example: with a page size of 50, real index 123 falls on page 2 at offset 23.
                 int pageIndex = (int)Math.Floor(realIndex / (double)this.ActualPageSize);
